@@ -125,7 +125,7 @@ namespace Teigha.DatabaseServices
     public class DBObject : IDisposable
     {
         internal Database Database { get; set; }
-        public string Handle { get; internal set; }
+        internal string Handle { get; set; }
         public ObjectId ObjectId => new ObjectId(this);
         public bool IsDisposed { get; private set; }
 
@@ -250,14 +250,12 @@ namespace Teigha.DatabaseServices
     public class Hatch : Entity
     {
         public Vector3d Normal { get; set; }
-        public HatchPatternType PatternType { get; private set; }
         public string PatternName { get; private set; }
         /// <summary>Each boundary loop as world points.</summary>
         public List<Point3dCollection> Loops { get; } = new List<Point3dCollection>();
 
         public void SetHatchPattern(HatchPatternType type, string name)
         {
-            PatternType = type;
             PatternName = name;
         }
 
