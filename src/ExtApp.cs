@@ -19,9 +19,10 @@ namespace iutility
         public void Initialize()
         {
             // Documents opened after load get the redraw/regen hook through this event. The next
-            // line covers only the document that is active at load time.
+            // lines cover only the document that is active at load time, if one is open.
             Bricscad.ApplicationServices.Application.DocumentManager.DocumentCreated += DocumentManager_DocumentCreated;
-            Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument.CommandEnded += Document_CommandEnded;
+            if (Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument != null)
+                Bricscad.ApplicationServices.Application.DocumentManager.MdiActiveDocument.CommandEnded += Document_CommandEnded;
 
         }
 
@@ -111,13 +112,13 @@ namespace iutility
             Database acCurDb = acDoc.Database;
             Editor acDocEd = acDoc.Editor;
 
-            TypedValue[] vals = rbfArgs.AsArray();
+            TypedValue[] vals = rbfArgs == null ? new TypedValue[0] : rbfArgs.AsArray();
             List<Point3d> pts = new List<Point3d>();
 
             // The expected arguments are (list of points) color percent. 5016 and 5017 are the
             // list begin and end codes, and 5009 is a 3D point. The list end must sit third from
             // last, in front of the two numbers.
-            if (vals[0].TypeCode == 5016 && vals[vals.Length - 3].TypeCode == 5017)
+            if (vals.Length > 2 && vals[0].TypeCode == 5016 && vals[vals.Length - 3].TypeCode == 5017)
             {
                 bool isCollecting = false;
                 foreach (TypedValue arg in vals)
@@ -260,8 +261,10 @@ namespace iutility
                 g.TranslateTransform(0, -pImage.Height);
                 g.DrawImage(pImage, new System.Drawing.PointF(0f, 0f));
             }
+            pImage.Dispose();
 
             flippedImage.Save(tmpImage, System.Drawing.Imaging.ImageFormat.Png);
+            flippedImage.Dispose();
 
             // The PNG is read back and re-encoded into a memory stream, so the clipboard image
             // does not depend on the temp file staying open.
@@ -279,11 +282,11 @@ namespace iutility
                 // units up and right for the paste size. It then moves the last entity from its
                 // own insertion point (group 10) to the requested point.
                 swr.WriteLine("PASTECLIP");
-                // Coordinates are written with two decimals in the current culture's number
-                // format.
-                swr.WriteLine(inspoint.X.ToString("0.00") + "," + inspoint.Y.ToString("0.00"));
-                swr.WriteLine((inspoint.X + 100).ToString("0.00") + "," + (inspoint.Y + 100).ToString("0.00"));
-                swr.WriteLine("(command \"._move\" (entlast) \"\" (cdr (assoc 10 (entget (entlast)))) \"" + inspoint.X.ToString("0.00") + "," + inspoint.Y.ToString("0.00") + "\")");
+                // Coordinates are written with two decimals and a decimal point, whatever the
+                // culture.
+                swr.WriteLine(inspoint.X.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + "," + inspoint.Y.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture));
+                swr.WriteLine((inspoint.X + 100).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + "," + (inspoint.Y + 100).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture));
+                swr.WriteLine("(command \"._move\" (entlast) \"\" (cdr (assoc 10 (entget (entlast)))) \"" + inspoint.X.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + "," + inspoint.Y.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + "\")");
             }
 
             return new ResultBuffer(new TypedValue(5005, ocad));
@@ -308,8 +311,9 @@ namespace iutility
             try { filemode = Convert.ToInt32(((TypedValue)vals.GetValue(4)).Value); }
             catch (System.Exception) { rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, "Error: Invalid arguement, Possible overwrite flag would be Integer 0 - OverwriteNo, 1 - OverwriteYes, 2 - Append")); rb.Add(new TypedValue(5017)); return rb; }
 
-            // A malformed URL throws here instead of giving an error result.
-            Uri hitURL = new Uri(hosturl);
+            Uri hitURL;
+            try { hitURL = new Uri(hosturl); }
+            catch (System.Exception) { rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, "Error: Invalid arguement, ftp url")); rb.Add(new TypedValue(5017)); return rb; }
 
             System.IO.FileInfo fi = new System.IO.FileInfo(filepath);
 
@@ -335,16 +339,19 @@ namespace iutility
                     try { DeleteFile(hosturl + "/" + fi.Name, username, password); Upload(hitURL.Host, username, password, localdir, fi.FullName); rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, hosturl + "/" + fi.Name + " - File Upload success")); rb.Add(new TypedValue(5017)); return rb; }
                     catch (System.Exception) { rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, "Error : " + hosturl + "/" + fi.Name + " - File Upload Overwrite failed")); rb.Add(new TypedValue(5017)); return rb; }
                 }
-                else if (filemode == 2) { AppendFileOnServer(new Uri(hosturl + "/" + fi.Name), username, password, fi.FullName); rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, hosturl + "/" + fi.Name + " - File Append success")); rb.Add(new TypedValue(5017)); return rb; }
+                else if (filemode == 2)
+                {
+                    try { AppendFileOnServer(new Uri(hosturl + "/" + fi.Name), username, password, fi.FullName); rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, hosturl + "/" + fi.Name + " - File Append success")); rb.Add(new TypedValue(5017)); return rb; }
+                    catch (System.Exception) { rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, "Error : " + hosturl + "/" + fi.Name + " - File Append failed")); rb.Add(new TypedValue(5017)); return rb; }
+                }
                 else { rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, "Error: Invalid arguement, Possible overwrite flag would be Integer 0 - OverwriteNo, 1 - OverwriteYes, 2 - Append")); rb.Add(new TypedValue(5017)); return rb; }
 
             }
             else
             {
-                // Upload shows its own errors in a message box and does not throw. A success
-                // message is returned here even so.
-                Upload(hitURL.Host, username, password, localdir, fi.FullName);
-                rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, hosturl + "/" + fi.Name + " - File Upload success")); rb.Add(new TypedValue(5017)); return rb;
+                // Upload shows its own errors in a message box, then throws.
+                try { Upload(hitURL.Host, username, password, localdir, fi.FullName); rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, hosturl + "/" + fi.Name + " - File Upload success")); rb.Add(new TypedValue(5017)); return rb; }
+                catch (System.Exception) { rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, "Error : " + hosturl + "/" + fi.Name + " - File Upload failed")); rb.Add(new TypedValue(5017)); return rb; }
             }
 
 
@@ -375,13 +382,14 @@ namespace iutility
             try
             {
                 System.Net.FtpWebResponse response = (System.Net.FtpWebResponse)request.GetResponse();
+                response.Close();
                 return true;
             }
             catch (System.Net.WebException ex)
             {
                 // ex.Response can be null when no FTP reply was received.
                 System.Net.FtpWebResponse response = (System.Net.FtpWebResponse)ex.Response;
-                if (response.StatusCode ==
+                if (response != null && response.StatusCode ==
                 System.Net.FtpStatusCode.ActionNotTakenFileUnavailable)
                 {
                     return false;
@@ -432,7 +440,7 @@ namespace iutility
                 System.Net.FtpWebRequest request = (System.Net.FtpWebRequest)System.Net.WebRequest.Create("ftp://" + url);
                 request.Method = System.Net.WebRequestMethods.Ftp.ListDirectory;
                 request.Credentials = new System.Net.NetworkCredential(user, password);
-                request.GetResponse();
+                request.GetResponse().Close();
             }
             catch (System.Net.WebException)
             {
@@ -544,9 +552,10 @@ namespace iutility
             byte[] buff = new byte[buffLength];
             int contentLen;
             System.IO.FileStream objFileStream = objFile.OpenRead();
+            System.IO.Stream objStream = null;
             try
             {
-                System.IO.Stream objStream = objFTPRequest.GetRequestStream();
+                objStream = objFTPRequest.GetRequestStream();
                 contentLen = objFileStream.Read(buff, 0, buffLength);
                 // The file is copied in 2048-byte blocks until Read returns 0 at the end of the
                 // file.
@@ -561,6 +570,12 @@ namespace iutility
             catch (System.Exception ex)
             {
                 System.Windows.Forms.MessageBox.Show(ex.Message, "Upload Error");
+                throw;
+            }
+            finally
+            {
+                if (objStream != null) objStream.Close();
+                objFileStream.Close();
             }
         }
 

@@ -70,6 +70,7 @@ namespace iutility.Tests
             Assert.StartsWith("Error: file not exists ", Put(file + ".missing", Url, User, User, 0));
             Assert.Equal("Error: Invalid FTP URL", Put(file, "http://localhost/upload", User, User, 0));
             Assert.Equal("Error: ftp connection could not be established", Put(file, Url, User, "wrong", 0));
+            Assert.Equal("Error : ftp://localhost/nosuch/" + Path.GetFileName(file) + " - File Upload failed", Put(file, "ftp://localhost/nosuch", User, User, 0));
             Assert.Equal("Error: Invalid arguement, ftp url", Put(file));
         }
 

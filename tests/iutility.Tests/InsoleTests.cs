@@ -1,6 +1,8 @@
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using Teigha.DatabaseServices;
 using Teigha.Geometry;
@@ -21,8 +23,19 @@ namespace iutility.Tests
                 bitmap.Save(source, ImageFormat.Png);
             }
 
-            ResultBuffer result = Plugin.App.dimgole(new ResultBuffer(
-                new TypedValue((int)LispDataType.Text, source), new TypedValue((int)LispDataType.Point3d, new Point3d(5, 7, 0))));
+            // A culture with a decimal comma must not change the script's numbers.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            ResultBuffer result;
+            try
+            {
+                result = Plugin.App.dimgole(new ResultBuffer(
+                    new TypedValue((int)LispDataType.Text, source), new TypedValue((int)LispDataType.Point3d, new Point3d(5, 7, 0))));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
 
             TypedValue folder = Assert.Single(result.AsArray());
             Assert.Equal((int)LispDataType.Text, folder.TypeCode);
