@@ -226,7 +226,7 @@ namespace iutility
         /// folder holding the generated script, as a string (code 5005).
         /// </summary>
         [LispFunction("insole")]
-        public ResultBuffer dimgole(ResultBuffer rbfArgs)
+        public ResultBuffer insole(ResultBuffer rbfArgs)
         {
             TypedValue[] vals = rbfArgs.AsArray();
             string filepath = Convert.ToString(vals[0].Value);
@@ -429,15 +429,14 @@ namespace iutility
         }
 
         /// <summary>
-        /// The parameter is a host name, not a full URL. Listing the server root with the
-        /// credentials serves as the login test.
+        /// Listing the server root with the credentials serves as the login test.
         /// </summary>
-        private bool isValidConnection(string url, string user, string password)
+        private bool isValidConnection(string host, string user, string password)
         {
             // Get the object used to communicate with the server.
             try
             {
-                System.Net.FtpWebRequest request = (System.Net.FtpWebRequest)System.Net.WebRequest.Create("ftp://" + url);
+                System.Net.FtpWebRequest request = (System.Net.FtpWebRequest)System.Net.WebRequest.Create("ftp://" + host);
                 request.Method = System.Net.WebRequestMethods.Ftp.ListDirectory;
                 request.Credentials = new System.Net.NetworkCredential(user, password);
                 request.GetResponse().Close();
@@ -624,10 +623,10 @@ namespace iutility
                         Polyline pl = obj as Polyline;
                         if (pl != null)
                         {
-                            int nProblemNumber = pl.NumberOfVertices;
+                            int nVertices = pl.NumberOfVertices;
                             result.Add(new TypedValue((int)LispDataType.ListBegin));
 
-                            for (int i = 0; i < nProblemNumber; i++)
+                            for (int i = 0; i < nVertices; i++)
                             {
                                 // GetPoint3dAt returns each lightweight polyline vertex in world
                                 // coordinates, including elevation. Bulges are not reported.

@@ -29,7 +29,7 @@ namespace iutility.Tests
             ResultBuffer result;
             try
             {
-                result = Plugin.App.dimgole(new ResultBuffer(
+                result = Plugin.App.insole(new ResultBuffer(
                     new TypedValue((int)LispDataType.Text, source), new TypedValue((int)LispDataType.Point3d, new Point3d(5, 7, 0))));
             }
             finally
