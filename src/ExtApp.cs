@@ -115,26 +115,25 @@ namespace iutility
             TypedValue[] vals = rbfArgs == null ? new TypedValue[0] : rbfArgs.AsArray();
             List<Point3d> pts = new List<Point3d>();
 
-            // The expected arguments are (list of points) color percent. 5016 and 5017 are the
-            // list begin and end codes, and 5009 is a 3D point. The list end must sit third from
-            // last, in front of the two numbers.
-            if (vals.Length > 2 && vals[0].TypeCode == 5016 && vals[vals.Length - 3].TypeCode == 5017)
+            // The expected arguments are (list of points) color percent. The list end must sit
+            // third from last, in front of the two numbers.
+            if (vals.Length > 2 && vals[0].TypeCode == (int)LispDataType.ListBegin && vals[vals.Length - 3].TypeCode == (int)LispDataType.ListEnd)
             {
                 bool isCollecting = false;
                 foreach (TypedValue arg in vals)
                 {
                     // Only points between a list begin and the next list end are collected. Other
                     // values inside the list are ignored.
-                    if (arg.TypeCode == 5016)
+                    if (arg.TypeCode == (int)LispDataType.ListBegin)
                     {
                         isCollecting = true;
                     }
-                    else if (arg.TypeCode == 5017)
+                    else if (arg.TypeCode == (int)LispDataType.ListEnd)
                     {
                         isCollecting = false;
                     }
 
-                    if (isCollecting && arg.TypeCode == 5009)
+                    if (isCollecting && arg.TypeCode == (int)LispDataType.Point3d)
                     {
                         pts.Add((Point3d)arg.Value);
                     }
@@ -289,41 +288,41 @@ namespace iutility
                 swr.WriteLine("(command \"._move\" (entlast) \"\" (cdr (assoc 10 (entget (entlast)))) \"" + inspoint.X.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + "," + inspoint.Y.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) + "\")");
             }
 
-            return new ResultBuffer(new TypedValue(5005, ocad));
+            return new ResultBuffer(new TypedValue((int)LispDataType.Text, ocad));
         }
 
         [LispFunction("MI_PutRemoteFile")]
         public ResultBuffer MI_PutRemoteFile(ResultBuffer rbfArgs)
         {
-            System.Array vals = rbfArgs.AsArray();
+            TypedValue[] vals = rbfArgs.AsArray();
 
             string filepath, hosturl, username, password;
             ResultBuffer rb = new ResultBuffer();
-            try { filepath = Convert.ToString(((TypedValue)vals.GetValue(0)).Value); }
-            catch (System.Exception) { rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, "Error: Invalid arguement, filename")); rb.Add(new TypedValue(5017)); return rb; }
-            try { hosturl = Convert.ToString(((TypedValue)vals.GetValue(1)).Value); }
-            catch (System.Exception) { rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, "Error: Invalid arguement, ftp url")); rb.Add(new TypedValue(5017)); return rb; }
-            try { username = Convert.ToString(((TypedValue)vals.GetValue(2)).Value); }
-            catch (System.Exception) { rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, "Error: Invalid arguement, ftp username")); rb.Add(new TypedValue(5017)); return rb; }
-            try { password = Convert.ToString(((TypedValue)vals.GetValue(3)).Value); }
-            catch (System.Exception) { rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, "Error: Invalid arguement, ftp password")); rb.Add(new TypedValue(5017)); return rb; }
+            try { filepath = Convert.ToString(vals[0].Value); }
+            catch (System.Exception) { rb.Add(new TypedValue((int)LispDataType.ListBegin)); rb.Add(new TypedValue((int)LispDataType.Text, "Error: Invalid arguement, filename")); rb.Add(new TypedValue((int)LispDataType.ListEnd)); return rb; }
+            try { hosturl = Convert.ToString(vals[1].Value); }
+            catch (System.Exception) { rb.Add(new TypedValue((int)LispDataType.ListBegin)); rb.Add(new TypedValue((int)LispDataType.Text, "Error: Invalid arguement, ftp url")); rb.Add(new TypedValue((int)LispDataType.ListEnd)); return rb; }
+            try { username = Convert.ToString(vals[2].Value); }
+            catch (System.Exception) { rb.Add(new TypedValue((int)LispDataType.ListBegin)); rb.Add(new TypedValue((int)LispDataType.Text, "Error: Invalid arguement, ftp username")); rb.Add(new TypedValue((int)LispDataType.ListEnd)); return rb; }
+            try { password = Convert.ToString(vals[3].Value); }
+            catch (System.Exception) { rb.Add(new TypedValue((int)LispDataType.ListBegin)); rb.Add(new TypedValue((int)LispDataType.Text, "Error: Invalid arguement, ftp password")); rb.Add(new TypedValue((int)LispDataType.ListEnd)); return rb; }
             int filemode = -1;
-            try { filemode = Convert.ToInt32(((TypedValue)vals.GetValue(4)).Value); }
-            catch (System.Exception) { rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, "Error: Invalid arguement, Possible overwrite flag would be Integer 0 - OverwriteNo, 1 - OverwriteYes, 2 - Append")); rb.Add(new TypedValue(5017)); return rb; }
+            try { filemode = Convert.ToInt32(vals[4].Value); }
+            catch (System.Exception) { rb.Add(new TypedValue((int)LispDataType.ListBegin)); rb.Add(new TypedValue((int)LispDataType.Text, "Error: Invalid arguement, Possible overwrite flag would be Integer 0 - OverwriteNo, 1 - OverwriteYes, 2 - Append")); rb.Add(new TypedValue((int)LispDataType.ListEnd)); return rb; }
 
             Uri hitURL;
             try { hitURL = new Uri(hosturl); }
-            catch (System.Exception) { rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, "Error: Invalid arguement, ftp url")); rb.Add(new TypedValue(5017)); return rb; }
+            catch (System.Exception) { rb.Add(new TypedValue((int)LispDataType.ListBegin)); rb.Add(new TypedValue((int)LispDataType.Text, "Error: Invalid arguement, ftp url")); rb.Add(new TypedValue((int)LispDataType.ListEnd)); return rb; }
 
             System.IO.FileInfo fi = new System.IO.FileInfo(filepath);
 
-            if (!fi.Exists) { rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, "Error: file not exists " + fi.FullName)); rb.Add(new TypedValue(5017)); return rb; }
+            if (!fi.Exists) { rb.Add(new TypedValue((int)LispDataType.ListBegin)); rb.Add(new TypedValue((int)LispDataType.Text, "Error: file not exists " + fi.FullName)); rb.Add(new TypedValue((int)LispDataType.ListEnd)); return rb; }
             // The checks run in this order: local file, URL scheme, network, mode and login. The
             // first failure decides the message.
-            if (hitURL.Scheme != Uri.UriSchemeFtp) { rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, "Error: Invalid FTP URL")); rb.Add(new TypedValue(5017)); return rb; }
-            if (!IsNetworkAvailable()) { rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, "Error: Internet Not available")); rb.Add(new TypedValue(5017)); return rb; }
-            if (filemode != 0 && filemode != 1 && filemode != 2) { rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, "Error: Invalid arguement, Possible overwrite flag would be Integer 0 - OverwriteNo, 1 - OverwriteYes, 2 - Append")); rb.Add(new TypedValue(5017)); return rb; }
-            if (!isValidConnection(hitURL.Host, username, password)) { rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, "Error: ftp connection could not be established")); rb.Add(new TypedValue(5017)); return rb; }
+            if (hitURL.Scheme != Uri.UriSchemeFtp) { rb.Add(new TypedValue((int)LispDataType.ListBegin)); rb.Add(new TypedValue((int)LispDataType.Text, "Error: Invalid FTP URL")); rb.Add(new TypedValue((int)LispDataType.ListEnd)); return rb; }
+            if (!IsNetworkAvailable()) { rb.Add(new TypedValue((int)LispDataType.ListBegin)); rb.Add(new TypedValue((int)LispDataType.Text, "Error: Internet Not available")); rb.Add(new TypedValue((int)LispDataType.ListEnd)); return rb; }
+            if (filemode != 0 && filemode != 1 && filemode != 2) { rb.Add(new TypedValue((int)LispDataType.ListBegin)); rb.Add(new TypedValue((int)LispDataType.Text, "Error: Invalid arguement, Possible overwrite flag would be Integer 0 - OverwriteNo, 1 - OverwriteYes, 2 - Append")); rb.Add(new TypedValue((int)LispDataType.ListEnd)); return rb; }
+            if (!isValidConnection(hitURL.Host, username, password)) { rb.Add(new TypedValue((int)LispDataType.ListBegin)); rb.Add(new TypedValue((int)LispDataType.Text, "Error: ftp connection could not be established")); rb.Add(new TypedValue((int)LispDataType.ListEnd)); return rb; }
 
             // The path part of the URL is the folder the file is uploaded into.
             string localdir = hitURL.LocalPath;
@@ -331,27 +330,27 @@ namespace iutility
             // The remote file name is the local file name appended to the given URL.
             if (CheckIfFileExistsOnServer(hosturl + "/" + fi.Name, username, password))
             {
-                if (filemode == 0) { rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, "Error: file already exists " + hosturl)); rb.Add(new TypedValue(5017)); return rb; }
+                if (filemode == 0) { rb.Add(new TypedValue((int)LispDataType.ListBegin)); rb.Add(new TypedValue((int)LispDataType.Text, "Error: file already exists " + hosturl)); rb.Add(new TypedValue((int)LispDataType.ListEnd)); return rb; }
                 else if (filemode == 1)
                 {
                     // Overwrite means delete first, then upload fresh. A failure in either step is
                     // reported as an overwrite failure.
-                    try { DeleteFile(hosturl + "/" + fi.Name, username, password); Upload(hitURL.Host, username, password, localdir, fi.FullName); rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, hosturl + "/" + fi.Name + " - File Upload success")); rb.Add(new TypedValue(5017)); return rb; }
-                    catch (System.Exception) { rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, "Error : " + hosturl + "/" + fi.Name + " - File Upload Overwrite failed")); rb.Add(new TypedValue(5017)); return rb; }
+                    try { DeleteFile(hosturl + "/" + fi.Name, username, password); Upload(hitURL.Host, username, password, localdir, fi.FullName); rb.Add(new TypedValue((int)LispDataType.ListBegin)); rb.Add(new TypedValue((int)LispDataType.Text, hosturl + "/" + fi.Name + " - File Upload success")); rb.Add(new TypedValue((int)LispDataType.ListEnd)); return rb; }
+                    catch (System.Exception) { rb.Add(new TypedValue((int)LispDataType.ListBegin)); rb.Add(new TypedValue((int)LispDataType.Text, "Error : " + hosturl + "/" + fi.Name + " - File Upload Overwrite failed")); rb.Add(new TypedValue((int)LispDataType.ListEnd)); return rb; }
                 }
                 else if (filemode == 2)
                 {
-                    try { AppendFileOnServer(new Uri(hosturl + "/" + fi.Name), username, password, fi.FullName); rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, hosturl + "/" + fi.Name + " - File Append success")); rb.Add(new TypedValue(5017)); return rb; }
-                    catch (System.Exception) { rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, "Error : " + hosturl + "/" + fi.Name + " - File Append failed")); rb.Add(new TypedValue(5017)); return rb; }
+                    try { AppendFileOnServer(new Uri(hosturl + "/" + fi.Name), username, password, fi.FullName); rb.Add(new TypedValue((int)LispDataType.ListBegin)); rb.Add(new TypedValue((int)LispDataType.Text, hosturl + "/" + fi.Name + " - File Append success")); rb.Add(new TypedValue((int)LispDataType.ListEnd)); return rb; }
+                    catch (System.Exception) { rb.Add(new TypedValue((int)LispDataType.ListBegin)); rb.Add(new TypedValue((int)LispDataType.Text, "Error : " + hosturl + "/" + fi.Name + " - File Append failed")); rb.Add(new TypedValue((int)LispDataType.ListEnd)); return rb; }
                 }
-                else { rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, "Error: Invalid arguement, Possible overwrite flag would be Integer 0 - OverwriteNo, 1 - OverwriteYes, 2 - Append")); rb.Add(new TypedValue(5017)); return rb; }
+                else { rb.Add(new TypedValue((int)LispDataType.ListBegin)); rb.Add(new TypedValue((int)LispDataType.Text, "Error: Invalid arguement, Possible overwrite flag would be Integer 0 - OverwriteNo, 1 - OverwriteYes, 2 - Append")); rb.Add(new TypedValue((int)LispDataType.ListEnd)); return rb; }
 
             }
             else
             {
                 // Upload shows its own errors in a message box, then throws.
-                try { Upload(hitURL.Host, username, password, localdir, fi.FullName); rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, hosturl + "/" + fi.Name + " - File Upload success")); rb.Add(new TypedValue(5017)); return rb; }
-                catch (System.Exception) { rb.Add(new TypedValue(5016)); rb.Add(new TypedValue(5005, "Error : " + hosturl + "/" + fi.Name + " - File Upload failed")); rb.Add(new TypedValue(5017)); return rb; }
+                try { Upload(hitURL.Host, username, password, localdir, fi.FullName); rb.Add(new TypedValue((int)LispDataType.ListBegin)); rb.Add(new TypedValue((int)LispDataType.Text, hosturl + "/" + fi.Name + " - File Upload success")); rb.Add(new TypedValue((int)LispDataType.ListEnd)); return rb; }
+                catch (System.Exception) { rb.Add(new TypedValue((int)LispDataType.ListBegin)); rb.Add(new TypedValue((int)LispDataType.Text, "Error : " + hosturl + "/" + fi.Name + " - File Upload failed")); rb.Add(new TypedValue((int)LispDataType.ListEnd)); return rb; }
             }
 
 
