@@ -166,17 +166,11 @@ namespace iutility
                 acBlkTblRec = acTrans.GetObject(acBlkTbl[BlockTableRecord.ModelSpace],
                                                 OpenMode.ForWrite) as BlockTableRecord;
 
-                Point2dCollection pt2dObjs = new Point2dCollection();
-                DoubleCollection pD = new DoubleCollection();
-
                 Point3dCollection pt3dCol = new Point3dCollection();
                 foreach (Point3d pt3d in pts)
                 {
                     pt3dCol.Add(pt3d);
                 }
-
-                IntegerCollection intCol = new IntegerCollection();
-
 
                 TransientManager tm = TransientManager.CurrentTransientManager;
 
@@ -453,9 +447,7 @@ namespace iutility
         {
             try
             {
-                System.Net.IPHostEntry
-                      hostEntry = System.Net.Dns.
-                        GetHostByName("www.google.com");
+                System.Net.Dns.GetHostByName("www.google.com");
                 return true;
             }
             catch
@@ -630,7 +622,7 @@ namespace iutility
                                 // GetPoint3dAt returns each lightweight polyline vertex in world
                                 // coordinates, including elevation. Bulges are not reported.
                                 Point3d pt = pl.GetPoint3dAt(i);
-                                result.Add(new TypedValue((int)LispDataType.Point3d, new Point3d(pt.X, pt.Y, pt.Z)));
+                                result.Add(new TypedValue((int)LispDataType.Point3d, pt));
                             }
                             result.Add(new TypedValue((int)LispDataType.ListEnd));
                         }

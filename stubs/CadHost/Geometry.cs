@@ -113,14 +113,6 @@ namespace Teigha.Geometry
     {
     }
 
-    public class Point2dCollection : List<Point2d>
-    {
-    }
-
-    public class DoubleCollection : List<double>
-    {
-    }
-
     public class IntegerCollection : List<int>
     {
     }
