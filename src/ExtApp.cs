@@ -244,9 +244,9 @@ namespace iutility
             System.Drawing.Image pImage = new System.Drawing.Bitmap(filepath);
             // The canvas is 5 pixels larger than the source in each direction, so the picture gets
             // a blank margin on the right and bottom.
-            System.Drawing.Bitmap flippedImage = new System.Drawing.Bitmap(pImage.Width + 5, pImage.Height + 5);
-            flippedImage.SetResolution(pImage.HorizontalResolution, pImage.VerticalResolution);
-            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(flippedImage))
+            System.Drawing.Bitmap paddedImage = new System.Drawing.Bitmap(pImage.Width + 5, pImage.Height + 5);
+            paddedImage.SetResolution(pImage.HorizontalResolution, pImage.VerticalResolution);
+            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(paddedImage))
             {
                 // These two translations cancel each other out, so the image is drawn unflipped at
                 // the top-left corner.
@@ -256,8 +256,8 @@ namespace iutility
             }
             pImage.Dispose();
 
-            flippedImage.Save(tmpImage, System.Drawing.Imaging.ImageFormat.Png);
-            flippedImage.Dispose();
+            paddedImage.Save(tmpImage, System.Drawing.Imaging.ImageFormat.Png);
+            paddedImage.Dispose();
 
             // The PNG is read back and re-encoded into a memory stream, so the clipboard image
             // does not depend on the temp file staying open.
