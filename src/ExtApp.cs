@@ -559,13 +559,10 @@ namespace iutility
             }
             catch (System.Exception ex)
             {
-                System.Windows.Forms.MessageBox.Show(ex.Message, "Upload Error");
-                throw;
-            }
-            finally
-            {
                 if (objStream != null) objStream.Close();
                 objFileStream.Close();
+                System.Windows.Forms.MessageBox.Show(ex.Message, "Upload Error");
+                throw;
             }
         }
 
